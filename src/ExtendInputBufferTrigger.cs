@@ -49,4 +49,13 @@ public class ExtendInputBufferTrigger : Trigger {
             Input.Dash.BufferTime = 0.08f;
         }
     }
+
+    public override void Removed(Scene scene) {
+        base.Removed(scene);
+        // The room reloading after a death removes the trigger without OnLeave or SceneEnd.
+        Input.Jump.BufferTime = 0.08f;
+        if (dash) {
+            Input.Dash.BufferTime = 0.08f;
+        }
+    }
 }

@@ -1,4 +1,5 @@
 using Celeste;
+using Celeste.Mod.ForestHelper;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -33,6 +34,15 @@ public class ExtendInputBufferTriggerTests {
     public void Scene_ending_with_the_player_inside_puts_the_buffers_back() {
         Level level = LevelWithPlayerInside(true, out _);
         level.End();
+        Assert.Equal(0.08f, Input.Jump.BufferTime);
+        Assert.Equal(0.08f, Input.Dash.BufferTime);
+    }
+
+    [Fact]
+    public void Room_reloading_with_the_player_inside_puts_the_buffers_back() {
+        Level level = LevelWithPlayerInside(true, out _);
+        level.Remove(level.Tracker.GetEntity<ExtendInputBufferTrigger>());
+        level.Update();
         Assert.Equal(0.08f, Input.Jump.BufferTime);
         Assert.Equal(0.08f, Input.Dash.BufferTime);
     }
