@@ -115,13 +115,13 @@ public class ReformDashBlock : Solid {
         int tilesY = (int) Height / 8;
 
         for (int y = 0; y < tilesY; y++) {
-            List<MTexture> list = new();
+            List<MTexture> row = new();
             for (int x = 0; x < tilesX; x++) {
-                MTexture item = GFX.Game[Calc.Choose(Calc.Random, texturePaths)];
-                list.Add(item);
+                MTexture texture = GFX.Game[Calc.Choose(Calc.Random, texturePaths)];
+                row.Add(texture);
             }
 
-            brokenTextures.Add(list);
+            brokenTextures.Add(row);
         }
     }
 
@@ -207,9 +207,9 @@ public class ReformDashBlock : Solid {
     }
 
     private void debugPrintTextures() {
-        foreach (List<MTexture> item in brokenTextures) {
-            foreach (MTexture item2 in item) {
-                Logger.Log(LogLevel.Info, "textre", item2.ToString());
+        foreach (List<MTexture> row in brokenTextures) {
+            foreach (MTexture texture in row) {
+                Logger.Log(LogLevel.Info, "textre", texture.ToString());
             }
         }
     }
@@ -289,24 +289,24 @@ public class ReformDashBlock : Solid {
         // shards
         for (int i = 0; i < 8; i++) {
             for (int j = 0; j < 8; j++) {
-                int tilesX = (int) Width / 8;
-                int tilesY = (int) Height / 8;
-                if (tilesX < 8) {
-                    tilesX = 8;
+                int spacingX = (int) Width / 8;
+                int spacingY = (int) Height / 8;
+                if (spacingX < 8) {
+                    spacingX = 8;
                 }
 
-                if (tilesY < 8) {
-                    tilesY = 8;
+                if (spacingY < 8) {
+                    spacingY = 8;
                 }
 
-                int particleX = tilesX * i + 4;
+                int particleX = spacingX * i + 4;
 
                 // Offsets only grow along j, so break skips the rest of that column.
                 if (particleX > Width) {
                     break;
                 }
 
-                int particleY = tilesY * j + 4;
+                int particleY = spacingY * j + 4;
 
                 if (particleY > Height) {
                     break;
@@ -484,11 +484,11 @@ public class ReformDashBlock : Solid {
             // A perpendicular of length 5, so the sparks come out on both sides of each end of the
             // path.
             sparkAdd = (from - to).SafeNormalize(5f).Perpendicular();
-            float num = Calc.Angle(from - to);
-            sparkDirFromA = num + (float) Math.PI / 8f;
-            sparkDirFromB = num - (float) Math.PI / 8f;
-            sparkDirToA = num + (float) Math.PI - (float) Math.PI / 8f;
-            sparkDirToB = num + (float) Math.PI + (float) Math.PI / 8f;
+            float angle = Calc.Angle(from - to);
+            sparkDirFromA = angle + (float) Math.PI / 8f;
+            sparkDirFromB = angle - (float) Math.PI / 8f;
+            sparkDirToA = angle + (float) Math.PI - (float) Math.PI / 8f;
+            sparkDirToB = angle + (float) Math.PI + (float) Math.PI / 8f;
             cog = GFX.Game["objects/zipmover/cog"];
         }
 
@@ -506,20 +506,20 @@ public class ReformDashBlock : Solid {
         }
 
         private void DrawCogs(Vector2 offset, Color? colorOverride = null) {
-            Vector2 vector = (to - from).SafeNormalize();
-            Vector2 vector2 = vector.Perpendicular() * 3f;
-            Vector2 vector3 = -vector.Perpendicular() * 4f;
+            Vector2 direction = (to - from).SafeNormalize();
+            Vector2 ropeOffsetA = direction.Perpendicular() * 3f;
+            Vector2 ropeOffsetB = -direction.Perpendicular() * 4f;
             float rotation = reformBlock.percent * ((float) Math.PI) * 2f;
-            Draw.Line(from + vector2 + offset, to + vector2 + offset, colorOverride ?? ropeColor);
-            Draw.Line(from + vector3 + offset, to + vector3 + offset, colorOverride ?? ropeColor);
+            Draw.Line(from + ropeOffsetA + offset, to + ropeOffsetA + offset, colorOverride ?? ropeColor);
+            Draw.Line(from + ropeOffsetB + offset, to + ropeOffsetB + offset, colorOverride ?? ropeColor);
             // Offset shifts with percent so the tick marks seem to slide along the path; 8π is two
             // full cycles of the 4 px spacing per trip.
-            float num = 4f - reformBlock.percent * ((float) Math.PI) * 8f % 4f;
-            for (; num < (to - from).Length(); num += 4f) {
-                Vector2 vector4 = from + vector2 + vector.Perpendicular() + vector * num;
-                Vector2 vector5 = to + vector3 - vector * num;
-                Draw.Line(vector4 + offset, vector4 + vector * 2f + offset, colorOverride ?? ropeLightColor);
-                Draw.Line(vector5 + offset, vector5 - vector * 2f + offset, colorOverride ?? ropeLightColor);
+            float tickDistance = 4f - reformBlock.percent * ((float) Math.PI) * 8f % 4f;
+            for (; tickDistance < (to - from).Length(); tickDistance += 4f) {
+                Vector2 tickA = from + ropeOffsetA + direction.Perpendicular() + direction * tickDistance;
+                Vector2 tickB = to + ropeOffsetB - direction * tickDistance;
+                Draw.Line(tickA + offset, tickA + direction * 2f + offset, colorOverride ?? ropeLightColor);
+                Draw.Line(tickB + offset, tickB - direction * 2f + offset, colorOverride ?? ropeLightColor);
             }
 
             cog.DrawCentered(from + offset, colorOverride ?? Color.White, 1f, rotation);
