@@ -117,8 +117,7 @@ public class ReformDashBlock : Solid {
         for (int y = 0; y < tilesY; y++) {
             List<MTexture> row = new();
             for (int x = 0; x < tilesX; x++) {
-                MTexture texture = GFX.Game[Calc.Choose(Calc.Random, texturePaths)];
-                row.Add(texture);
+                row.Add(GFX.Game[Calc.Choose(Calc.Random, texturePaths)]);
             }
 
             brokenTextures.Add(row);
@@ -194,7 +193,7 @@ public class ReformDashBlock : Solid {
                 // Checked once per tile, but OnInterval gives the same answer all frame, so every
                 // tile shares one scale of 1.05 to 1.25.
                 if (Scene.OnInterval(0.15f) && !Scene.Paused) {
-                    textureScale = Vector2.One * ((float) (1.0 + Calc.Range(Calc.Random, 1, 5) * 0.05000000074505806));
+                    textureScale = Vector2.One * (1f + Calc.Range(Calc.Random, 1, 5) * 0.05f);
                 }
 
                 brokenTextures[y][x].DrawCentered(Position + new Vector2(x * 8, y * 8) + textureOffset + new Vector2(4f, 4f), textureColor, textureScale);
@@ -259,15 +258,15 @@ public class ReformDashBlock : Solid {
         Level level = SceneAs<Level>();
 
         // top and bottom
-        for (int i = 0; i < base.Width; i += 4) {
-            level.Particles.Emit(P_Respawn, new Vector2(base.X + 2f + i + Calc.Range(Calc.Random, -1, 1), base.Y), -(float) Math.PI / 2f);
-            level.Particles.Emit(P_Respawn, new Vector2(base.X + 2f + i + Calc.Range(Calc.Random, -1, 1), base.Bottom - 1f), (float) Math.PI / 2f);
+        for (int i = 0; i < Width; i += 4) {
+            level.Particles.Emit(P_Respawn, new Vector2(X + 2f + i + Calc.Range(Calc.Random, -1, 1), Y), -(float) Math.PI / 2f);
+            level.Particles.Emit(P_Respawn, new Vector2(X + 2f + i + Calc.Range(Calc.Random, -1, 1), Bottom - 1f), (float) Math.PI / 2f);
         }
 
         // left and right
-        for (int j = 0; j < base.Height; j += 4) {
-            level.Particles.Emit(P_Respawn, new Vector2(base.X, base.Y + 2f + j + Calc.Range(Calc.Random, -1, 1)), (float) Math.PI);
-            level.Particles.Emit(P_Respawn, new Vector2(base.Right - 1f, base.Y + 2f + j + Calc.Range(Calc.Random, -1, 1)), 0f);
+        for (int j = 0; j < Height; j += 4) {
+            level.Particles.Emit(P_Respawn, new Vector2(X, Y + 2f + j + Calc.Range(Calc.Random, -1, 1)), (float) Math.PI);
+            level.Particles.Emit(P_Respawn, new Vector2(Right - 1f, Y + 2f + j + Calc.Range(Calc.Random, -1, 1)), 0f);
         }
     }
 
@@ -345,7 +344,7 @@ public class ReformDashBlock : Solid {
             bloom.Alpha = MathHelper.Lerp(startBloom, 1f, t.Eased);
             light.Alpha = MathHelper.Lerp(startLight, 1f, t.Eased);
         };
-        base.Add(tween);
+        Add(tween);
     }
 
     public void RemoveAndFlagAsGone() {
@@ -416,13 +415,12 @@ public class ReformDashBlock : Solid {
 
                 StopPlayerRunIntoAnimation = false;
                 float at = 0f;
-                while (at < 1.0) {
+                while (at < 1f) {
                     yield return null;
                     // Rate 2 per second, so the outward leg takes 0.5 s; the return at 0.5 per
                     // second takes 2 s.
                     at = Calc.Approach(at, 1f, 2f * Engine.DeltaTime);
                     percent = Ease.SineIn(at);
-                    Vector2 vector = Vector2.Lerp(start, target, percent);
 
                     if (Scene.OnInterval(0.1f)) {
                         // pathRenderer is set in Added for any block with a node, and this loop
@@ -430,7 +428,7 @@ public class ReformDashBlock : Solid {
                         pathRenderer.CreateSparks();
                     }
 
-                    MoveTo(vector);
+                    MoveTo(Vector2.Lerp(start, target, percent));
                 }
 
                 StartShaking(0.2f);
@@ -441,15 +439,13 @@ public class ReformDashBlock : Solid {
                 StopPlayerRunIntoAnimation = false;
 
                 at = 0f;
-                while (at < 1.0) {
+                while (at < 1f) {
                     yield return null;
                     at = Calc.Approach(at, 1f, 0.5f * Engine.DeltaTime);
                     // percent runs back from 1 to 0, so the cogs and the center spore turn the
                     // other way on return.
                     percent = 1f - Ease.SineIn(at);
-                    Vector2 vector = Vector2.Lerp(target, start, Ease.SineIn(at));
-
-                    MoveTo(vector);
+                    MoveTo(Vector2.Lerp(target, start, Ease.SineIn(at)));
                 }
 
                 StopPlayerRunIntoAnimation = true;
